@@ -115,6 +115,8 @@ public static class LicenseData
     {
         try { if (File.Exists(LicenseFile)) File.Delete(LicenseFile); }
         catch { }
+        try { var beside = BesideExeLicense; if (beside.Length > 0 && File.Exists(beside)) File.Delete(beside); }
+        catch { }
 
         _loaded = false;
     }
