@@ -147,9 +147,8 @@ public class DisclaimerForm : Form
         // cbSize must hold the struct size or the call is rejected. SIF_ALL asks for range, page,
         // position and track position together.
         var info = new SCROLLINFO { cbSize = (uint)Marshal.SizeOf<SCROLLINFO>(), fMask = SIF_ALL };
-        // 1 is the vertical bar (SB_VERT). If the query fails the button stays locked until a
-        // later scroll or click succeeds.
-        if (!GetScrollInfo(_tb.Handle, 1, ref info)) return;
+        // If the query fails the button stays locked until a later scroll or click succeeds.
+        if (!GetScrollInfo(_tb.Handle, SB_VERT, ref info)) return;
         // Highest reachable position is nMax - nPage + 1. For example, with nMin 0, nMax 999 and
         // nPage 200 the thumb stops at 800, so the check below unlocks from 798 on.
         int maxScrollPos = info.nMax - (int)info.nPage + 1;
